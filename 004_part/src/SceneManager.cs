@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using NT.Interface;
+using CYTELOR.Interface;
 
 namespace CYTELOR.SceneManager
 {

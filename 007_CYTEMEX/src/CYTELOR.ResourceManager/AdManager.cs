@@ -7,9 +7,9 @@ using System.Threading;
 
 using Newtonsoft.Json.Linq;
 
-using NT.Entity;
-using NT.Entity.NTAds;
-using NT.Interface;
+using CYTELOR.Entity;
+using CYTELOR.Entity.NTAds;
+using CYTELOR.Interface;
 
 namespace CYTELOR.ResourceManager
 {

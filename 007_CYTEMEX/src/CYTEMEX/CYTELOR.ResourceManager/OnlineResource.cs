@@ -473,7 +473,7 @@ namespace CYTELOR.ResourceManager
 
                                 string culturalFileHashCode = null;
 
-                                HashHelper.Instance.CalcFileSHA256HashCode(fileInfo, ref culturalFileHashCode);
+                                HashHelper.Instance.CalcFileSHA256HashCode(fileInfo, out culturalFileHashCode);
 
                                 if ( string.Compare(culturalFileHashCode, fileHashCode, false) == 0)
                                 {
@@ -515,7 +515,7 @@ namespace CYTELOR.ResourceManager
 
                                             string localFileHashCode = null;
 
-                                            HashHelper.Instance.CalcFileSHA256HashCode(fileInfo, ref localFileHashCode);
+                                            HashHelper.Instance.CalcFileSHA256HashCode(fileInfo, out localFileHashCode);
 
                                             if (string.Compare(localFileHashCode, fileHashCode, false) == 0)
                                             {
@@ -543,7 +543,7 @@ namespace CYTELOR.ResourceManager
 
                                             string localFileHashCode = null;
 
-                                            HashHelper.Instance.CalcFileSHA256HashCode(fileInfo, ref localFileHashCode);
+                                            HashHelper.Instance.CalcFileSHA256HashCode(fileInfo, out localFileHashCode);
 
                                             if (string.Compare(localFileHashCode, fileHashCode, false) == 0)
                                             {

@@ -1,5 +1,5 @@
 using System.Text;
-using NT.Interface;
+using CYTELOR.Interface;
 
 namespace CYTELOR.WebsocketMonitor
 {

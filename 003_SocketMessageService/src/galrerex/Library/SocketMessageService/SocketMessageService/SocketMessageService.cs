@@ -3,7 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using NT.Interface;
+using CYTELOR.Interface;
 
 namespace CYTELOR.SocketMessageService
 {
