@@ -165,7 +165,14 @@ namespace CYTELOR.Helper
         /// <param name="installedServiceInfomations"></param>
         public void GetAllInstalledServices(out IList<InstalledServiceInfomation> installedServiceInfomations)
         {
-            installedServiceInfomations = null;
+            installedServiceInfomations = new List<InstalledServiceInfomation>();
+            // 服务注册键的每个子键即一个已安装的服务
+            var registryServicesKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services");
+            if (registryServicesKey == null) { return; }
+            foreach (var subKeyName in registryServicesKey.GetSubKeyNames())
+            {
+                installedServiceInfomations.Add(new InstalledServiceInfomation() { ServiceName = subKeyName });
+            }
         }
 
         /// <summary>
