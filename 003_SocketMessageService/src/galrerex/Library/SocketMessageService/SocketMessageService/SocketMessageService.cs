@@ -240,6 +240,13 @@ namespace CYTELOR.SocketMessageService
                     _logger.WriteInformation(string.Format("SocketMessageService: Received bytes = {0}", numberOfReceivedBytes));
                 }               
 
+                if (numberOfReceivedBytes == 0)
+                {
+                    _tcpClient.Client.Close();
+                    OnChanelDisconnected?.Invoke();
+                    return;
+                }
+
                 if (numberOfReceivedBytes > 0)
                 {
                     Byte[] receivedData = new byte[numberOfReceivedBytes];
