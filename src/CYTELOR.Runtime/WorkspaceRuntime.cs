@@ -24,6 +24,7 @@ namespace CYTELOR.Runtime
             NetService = netService;
             ResourceManager = resourceManager;
             Logger = logger;
+            AngleMeasurer = new AngleMeasurer();
         }
     }
 }
