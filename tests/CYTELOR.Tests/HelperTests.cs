@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using CYTELOR.Helper;
 using Ionic.Zip;
@@ -120,7 +121,7 @@ namespace CYTELOR.Tests
                 listener.Start();
                 var server = Task.Run(() =>
                 {
-                    for (var i = 0; i < 6; i++)
+                    for (var i = 0; i < 7; i++)
                     {
                         var context = listener.GetContext();
                         var body = new MemoryStream();
@@ -135,7 +136,17 @@ namespace CYTELOR.Tests
                 string Text(byte[] answer) => Encoding.UTF8.GetString(answer);
 
                 Assert.Equal("GET ?id=7&scene=default \n", Text(http.ExecuteGet(url, null, new Dictionary<string, string> { { "id", "7" }, { "scene", "default" } })));
-                Assert.Equal("POST  text/plain; charset=utf-8\nhello", Text(http.ExecutePostStringContent(url, null, "hello")));
+                var query = new Dictionary<string, string> { { "name", "Li Lei & 韩梅梅=1" } };
+                var firstPair = Text(http.ExecuteGet(url, null, query)).Split(' ')[1].TrimStart('?').Split('&')[0].Split(new[] { '=' }, 2);
+                Assert.Equal(new[] { "name", "Li Lei & 韩梅梅=1" }, firstPair.Select(WebUtility.UrlDecode));
+                // a caller whose synchronization context runs nothing while it waits (a busy UI thread)
+                var onUiThread = Task.Factory.StartNew(() =>
+                {
+                    SynchronizationContext.SetSynchronizationContext(new BlockedContext());
+                    return Text(http.ExecutePostStringContent(url, null, "hello"));
+                }, TaskCreationOptions.LongRunning);
+                Assert.Same(onUiThread, await Task.WhenAny(onUiThread, Task.Delay(5000)));
+                Assert.Equal("POST  text/plain; charset=utf-8\nhello", await onUiThread);
                 Assert.Equal(new byte[] { 1, 2, 255 }, http.ExecutePostByteArrayContent(url, null, new byte[] { 1, 2, 255 }).SkipWhile(b => b != '\n').Skip(1));
                 Assert.EndsWith("\nstreamed", Text(http.ExecutePostStreamContent(url, null, new MemoryStream(Encoding.UTF8.GetBytes("streamed")))));
 
@@ -158,6 +169,11 @@ namespace CYTELOR.Tests
                 }
                 Assert.Same(server, await Task.WhenAny(server, Task.Delay(5000)));
             }
+        }
+
+        private sealed class BlockedContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { }
         }
 
         [Fact]

@@ -114,6 +114,7 @@ namespace CYTELOR.Helper
                     if (readTitle == true)
                     {
                         var title = sr.ReadLine();
+                        if (title == null) { return; }
                         var dcs = title.Split(splitChar);
                         foreach (var dc in dcs) { dataTable.Columns.Add(dc, typeof(string)); }
                     }
@@ -121,6 +122,7 @@ namespace CYTELOR.Helper
                     else
                     {
                         var firstRecordItemLine = sr.ReadLine();
+                        if (firstRecordItemLine == null) { return; }
                         var firstRecordItems = firstRecordItemLine.Split(splitChar);
                         for (int index = 0; index < firstRecordItems.Length; index++)
                         {

@@ -167,11 +167,13 @@ namespace CYTELOR.Helper
         {
             installedServiceInfomations = new List<InstalledServiceInfomation>();
             // 服务注册键的每个子键即一个已安装的服务
-            var registryServicesKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services");
-            if (registryServicesKey == null) { return; }
-            foreach (var subKeyName in registryServicesKey.GetSubKeyNames())
+            using (var registryServicesKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services"))
             {
-                installedServiceInfomations.Add(new InstalledServiceInfomation() { ServiceName = subKeyName });
+                if (registryServicesKey == null) { return; }
+                foreach (var subKeyName in registryServicesKey.GetSubKeyNames())
+                {
+                    installedServiceInfomations.Add(new InstalledServiceInfomation() { ServiceName = subKeyName });
+                }
             }
         }
 
@@ -244,6 +246,7 @@ namespace CYTELOR.Helper
                             displayVersionObject = registryUnknownKey.GetValue("DisplayVersion");
                             installLocationObject = registryUnknownKey.GetValue("InstallLocation");
                             uninstallStringObject = registryUnknownKey.GetValue("UninstallString");
+                            registryUnknownKey.Close();
                             if (displayNameObject != null && !string.IsNullOrEmpty(displayNameObject.ToString()))
                             {
                                 //组装新信息
@@ -255,6 +258,7 @@ namespace CYTELOR.Helper
                             }
                         }
                     }
+                    registryKnownKey.Close();
                 }
             }
         }

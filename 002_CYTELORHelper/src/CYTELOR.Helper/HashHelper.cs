@@ -48,6 +48,7 @@ namespace CYTELOR.Helper
                 var bytes = Encoding.UTF8.GetBytes(value);
                 var sha256 = SHA256.Create();
                 var hashData = sha256.ComputeHash(bytes);
+                sha256.Clear();
 
                 if (hashData != null)
                 {

@@ -391,8 +391,11 @@ namespace CYTELOR.Helper
                         httpRequestMessage.Headers.TryAddWithoutValidation(kvHttpHeader.Key, kvHttpHeader.Value);
                     }
                 }
-                //获取响应结果
-                return await _httpClientInstance.SendAsync(httpRequestMessage).Result.Content.ReadAsByteArrayAsync();
+                //获取响应结果(不回到调用者的同步上下文，同步等待的调用者才不会死锁)
+                using (var httpResponseMessage = await _httpClientInstance.SendAsync(httpRequestMessage).ConfigureAwait(false))
+                {
+                    return await httpResponseMessage.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                }
             }
         }
 
@@ -593,7 +596,7 @@ namespace CYTELOR.Helper
                 {
                     var paramKey = kv.Key;
                     var paramValue = kv.Value;
-                    kvStringCollection.Add(string.Format("{0}{1}{2}", paramKey, paramAssignment, paramValue));
+                    kvStringCollection.Add(string.Format("{0}{1}{2}", Uri.EscapeDataString(paramKey), paramAssignment, Uri.EscapeDataString(paramValue ?? string.Empty)));
                 }
             }
             if (kvStringCollection != null && kvStringCollection.Count > 0)

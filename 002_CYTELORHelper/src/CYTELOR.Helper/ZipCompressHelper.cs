@@ -85,7 +85,7 @@ namespace CYTELOR.Helper
         /// <param name="password"></param>
         public void CompressFolder(String inputFolderPath, String password)
         {
-            var defaultOutputFilePath = inputFolderPath + ZipFileExtention;
+            var defaultOutputFilePath = inputFolderPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + ZipFileExtention;
             this.CompressFolder(inputFolderPath, defaultOutputFilePath, password);
         }
 
@@ -124,7 +124,7 @@ namespace CYTELOR.Helper
 
                 if (keepRootFolder)
                 {
-                    var rootFolderName = Directory.CreateDirectory(inputFolderPath).Name;
+                    var rootFolderName = new DirectoryInfo(inputFolderPath).Name;
                     zipFile.AddDirectory(inputFolderPath, rootFolderName);
                 }
                 else
@@ -202,7 +202,7 @@ namespace CYTELOR.Helper
 
                 if (keepRootFolder)
                 {
-                    var rootFolderName = Directory.CreateDirectory(inputFolderPath).Name;
+                    var rootFolderName = new DirectoryInfo(inputFolderPath).Name;
                     zipFile.AddDirectory(inputFolderPath, rootFolderName);
                 }
                 else
