@@ -73,5 +73,46 @@ namespace CYTELOR.Tests
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public async Task ASecondOpenReplacesTheClientAndCloseStopsEveryReconnect()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, TestPorts.Free());
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var service = new SocketMessageService.SocketMessageService(null, "127.0.0.1", port);
+            var connected = new SemaphoreSlim(0);
+            var received = new BlockingCollection<byte[]>();
+            service.OnChanelConnected += () => connected.Release();
+            service.OnReceivedMessageContent += data => received.Add(data);
+            try
+            {
+                service.Open();
+                using (var first = Accept(listener, 5000))
+                {
+                    Assert.True(await connected.WaitAsync(5000));
+                    service.Open();
+                    using (var second = Accept(listener, 5000))
+                    {
+                        Assert.True(await connected.WaitAsync(5000));
+                        first.ReceiveTimeout = 5000;
+                        Assert.Equal(0, first.GetStream().Read(new byte[1], 0, 1));
+                        second.GetStream().Write(new byte[] { 4 }, 0, 1);
+                        Assert.True(received.TryTake(out var data, 5000));
+                        Assert.True(service.SendMessage(new byte[] { 5 }));
+                        Assert.Equal(new byte[] { 5 }, Read(second.GetStream(), 1));
+
+                        service.Close();
+                        var late = listener.AcceptTcpClientAsync();
+                        Assert.NotSame(late, await Task.WhenAny(late, Task.Delay(6000)));
+                    }
+                }
+            }
+            finally
+            {
+                service.Dispose();
+                listener.Stop();
+            }
+        }
     }
 }

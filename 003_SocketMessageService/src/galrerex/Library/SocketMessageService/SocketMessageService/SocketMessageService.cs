@@ -34,6 +34,7 @@ namespace CYTELOR.SocketMessageService
                 _logger.WriteInformation(string.Format("port = {0}", _port));
             }
 
+            if (_tcpClient != null) { _tcpClient.Close(); }
             _tcpClient = new TcpClient(AddressFamily.InterNetwork);
                         
             IPAddress iPAddress = null;            
@@ -43,11 +44,11 @@ namespace CYTELOR.SocketMessageService
             {
                 if (iPAddress != null)
                 {
-                    _tcpClient.BeginConnect(iPAddress, _port, new AsyncCallback(ConnectCallBack), null);
+                    _tcpClient.BeginConnect(iPAddress, _port, new AsyncCallback(ConnectCallBack), _tcpClient);
                 }
                 else
                 {
-                    _tcpClient.BeginConnect(_server, _port, new AsyncCallback(ConnectCallBack), null);
+                    _tcpClient.BeginConnect(_server, _port, new AsyncCallback(ConnectCallBack), _tcpClient);
                 }
             }
             catch (Exception ex)
@@ -58,6 +59,7 @@ namespace CYTELOR.SocketMessageService
                 }
             }
 
+            if (_checkConnectionStateTimer != null) { _checkConnectionStateTimer.Dispose(); }
             _checkConnectionStateTimer = new Timer((state) =>
             {
                 if (Interlocked.Exchange(ref _reconnectTimerRunning, 1) == 0)
@@ -177,7 +179,7 @@ namespace CYTELOR.SocketMessageService
                 _logger.WriteInformation(string.Format("SocketMessageService: {0}", "ConnectCallBack"));
             }
 
-            if (_tcpClient != null)
+            if (_tcpClient != null && _tcpClient == result.AsyncState)
             {
                 try
                 {
@@ -206,7 +208,7 @@ namespace CYTELOR.SocketMessageService
                     }
                 }
                                 
-                _tcpClient.Client.BeginReceive(_recvDataBuffer, 0, _recvDataBuffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), null);
+                _tcpClient.Client.BeginReceive(_recvDataBuffer, 0, _recvDataBuffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), _tcpClient);
             }
         }
 
@@ -217,7 +219,7 @@ namespace CYTELOR.SocketMessageService
                 _logger.WriteInformation(string.Format("SocketMessageService: {0}", "ReceiveCallBack"));
             }
 
-            if (_tcpClient != null)
+            if (_tcpClient != null && _tcpClient == result.AsyncState)
             {
                 int numberOfReceivedBytes = -1;
                 
@@ -232,6 +234,7 @@ namespace CYTELOR.SocketMessageService
                         _logger.WriteException(ex);
                     }
 
+                    OnChanelDisconnected?.Invoke();
                     return;
                 }
 
@@ -258,7 +261,7 @@ namespace CYTELOR.SocketMessageService
                     }
                 }
                 
-                _tcpClient.Client.BeginReceive(_recvDataBuffer, 0, _recvDataBuffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), null);
+                _tcpClient.Client.BeginReceive(_recvDataBuffer, 0, _recvDataBuffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), _tcpClient);
             }
         }
         #endregion
