@@ -41,7 +41,7 @@ namespace CYTELOR.Tests
         {
             var resource = new OnlineResource(CultureInfo.GetCultureInfo("zh-CN"));
             var netService = new NetService(null, new DiskFileCloud(cloud), null);
-            resource.UpdateCultureResource(null, netService, "DefaultScene", "zh-CN", "1.0", "cloud", appData, (rate, speed, message) => rates.Add(rate));
+            resource.UpdateCultureResource(null, netService, "DefaultScene", "zh-CN", "1.0", "cloud", appData, rates == null ? null : (DownloadOnlieResourceFinishRateChanged)((rate, speed, message) => rates.Add(rate)));
             return resource;
         }
 
@@ -75,6 +75,12 @@ namespace CYTELOR.Tests
                 FillCloud(cloud);
                 Update(cloud, appData, rates);
                 Assert.Equal(Logo, File.ReadAllBytes(logo.FilePath));
+
+                // no progress callback: the description is cached all the same
+                var quiet = Path.Combine(folder.Path, "quiet");
+                Directory.CreateDirectory(quiet);
+                Update(cloud, quiet, null);
+                Assert.True(new OnlineResource(CultureInfo.GetCultureInfo("zh-CN")).IsResourceCached("DefaultScene", "1.0", "zh-CN", quiet));
             }
         }
 

@@ -86,7 +86,17 @@ namespace CYTELOR.ResourceManager
                 foreach (string regcode in _cachedRegcodeAdDescription.Keys)
                 {
                     NTAdDescription adDescription = null;
-                    if (this.LoadAdDescriptionByRegcode(regcode, out adDescription))
+                    bool loaded = false;
+                    try
+                    {
+                        loaded = this.LoadAdDescriptionByRegcode(regcode, out adDescription);
+                    }
+                    catch (Exception ex)
+                    {
+                        // 下载或保存描述文件出错：只跳过这一项，不让异常结束定时器线程
+                        _logger?.WriteException(ex);
+                    }
+                    if (loaded)
                     {
                         if (adDescription != null)
                         {
@@ -113,7 +123,17 @@ namespace CYTELOR.ResourceManager
                 foreach (string scene in _cachedSceneAdDescription.Keys)
                 {
                     NTAdDescription adDescription = null;
-                    if (this.LoadAdDescriptionByScene(scene, out adDescription))
+                    bool loaded = false;
+                    try
+                    {
+                        loaded = this.LoadAdDescriptionByScene(scene, out adDescription);
+                    }
+                    catch (Exception ex)
+                    {
+                        // 下载或保存描述文件出错：只跳过这一项，不让异常结束定时器线程
+                        _logger?.WriteException(ex);
+                    }
+                    if (loaded)
                     {
                         if (adDescription != null)
                         {
@@ -141,8 +161,9 @@ namespace CYTELOR.ResourceManager
 
                 foreach (string mediaKey in _cachedAdSourceFile.Keys)
                 {
-                    Uri mediaUri = new Uri(mediaKey);
-                    if (mediaUri.IsFile)
+                    // 相对路径与 file 地址一样，按本地文件使用
+                    Uri mediaUri;
+                    if (!Uri.TryCreate(mediaKey, UriKind.Absolute, out mediaUri) || mediaUri.IsFile)
                     {
                         _cachedAdSourceFile[mediaKey] = mediaKey;
                     }
@@ -190,7 +211,7 @@ namespace CYTELOR.ResourceManager
                         }
 
                         var loadedFileUri = new Uri(localCachedFilePath);
-                        _cachedAdSourceFile[mediaKey] = loadedFileUri.AbsolutePath;
+                        _cachedAdSourceFile[mediaKey] = loadedFileUri.LocalPath;
                     }
                 }
             }
@@ -299,19 +320,17 @@ namespace CYTELOR.ResourceManager
                         qrcodePosition = new NTAdQrcodePosition() { X = x, Y = y, W = w, H = h };
                     }
 
-                    if (qrcodePosition != null)
+                    // 没有二维码的页面照常播放，只是不显示二维码
+                    EOrientation adPageOrientation = EOrientation.Landscape;
+                    EOrientation tmpOrientation;
+                    if (Enum.TryParse(pageOrientation, out tmpOrientation))
                     {
-                        EOrientation adPageOrientation = EOrientation.Landscape;
-                        EOrientation tmpOrientation;
-                        if (Enum.TryParse(pageOrientation, out tmpOrientation))
-                        {
-                            adPageOrientation = tmpOrientation;
-                        }
-                        EAdPageType adPageType;
-                        if (Enum.TryParse(pageType, out adPageType))
-                        {
-                            adDescription.AdPageList.Add(new NTAdPage { Name = pageName, Description = pageDesc, AdPageType = adPageType, Orientation = adPageOrientation, Source = pageSource, Time = pageTime, AdQrcodePosition = qrcodePosition });
-                        }
+                        adPageOrientation = tmpOrientation;
+                    }
+                    EAdPageType adPageType;
+                    if (Enum.TryParse(pageType, out adPageType))
+                    {
+                        adDescription.AdPageList.Add(new NTAdPage { Name = pageName, Description = pageDesc, AdPageType = adPageType, Orientation = adPageOrientation, Source = pageSource, Time = pageTime, AdQrcodePosition = qrcodePosition });
                     }
                 }
             }
@@ -538,7 +557,8 @@ namespace CYTELOR.ResourceManager
                 return false;
             }
 
-            // 启动缓存的更新工作
+            // 等待正在进行的定时更新结束，再启动缓存的更新工作
+            SpinWait.SpinUntil(() => Interlocked.Read(ref _cacheTimerRunning) == 0);
             CacheAdDescription(null);
 
             return LoadAdDescription(scene, regcode, out adDescription, out cachedAdSourceFile);

@@ -620,7 +620,7 @@ namespace CYTELOR.ResourceManager
 
                 finishCount++;
 
-                if(downloadOnlieResourceFinishRateChanged != null)
+                if(downloadOnlieResourceFinishRateChanged != null || finishCount >= resourceDescription.ResourceItems.Count)
                 {
                     if(finishCount >= resourceDescription.ResourceItems.Count)
                     {
@@ -656,7 +656,7 @@ namespace CYTELOR.ResourceManager
 
                     double speed = totalResourceItemSize * 1.0d / (DateTime.Now - startDateTime).TotalSeconds;
 
-                    downloadOnlieResourceFinishRateChanged.Invoke(rate, speed, string.Format("{0}%", (rate * 100.0d).ToString("F0")));
+                    downloadOnlieResourceFinishRateChanged?.Invoke(rate, speed, string.Format("{0}%", (rate * 100.0d).ToString("F0")));
                 }
                 
             }
