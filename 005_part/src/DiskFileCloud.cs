@@ -52,7 +52,7 @@ namespace CYTELOR.DiskCloud
 
         private string BuildSaveFileName(string key)
         {
-            string fileName = Path.Combine(_folderPath, key);
+            string fileName = string.IsNullOrEmpty(_folderPath) ? key : Path.Combine(_folderPath, key);
             if (string.IsNullOrEmpty(_folderPath))
             {
                 return fileName;
@@ -78,7 +78,7 @@ namespace CYTELOR.DiskCloud
         {
             InitializeFolder();
 
-            File.Copy(filePath, BuildSaveFileName(key));
+            File.Copy(filePath, BuildSaveFileName(key), true);
         }
 
         public void UploadFile(string key, byte[] fileData, EFileScope fileScope)

@@ -22,6 +22,9 @@ namespace CYTELOR.Tests
                 cloud.DownloadFile("unknown.bin", out var unknown, EFileScope.EFS_Cache);
                 Assert.Equal(new byte[] { 1, 2, 3 }, bytes);
                 Assert.Equal("file content", System.Text.Encoding.UTF8.GetString(copy));
+                cloud.UploadFile("copy.txt", folder.File("newer.txt", "newer content"), EFileScope.LocalOrStorage);
+                cloud.DownloadFile("copy.txt", out copy, EFileScope.LocalOrStorage);
+                Assert.Equal("newer content", System.Text.Encoding.UTF8.GetString(copy));
                 Assert.Null(unknown);
 
                 Assert.Throws<UnauthorizedAccessException>(() => cloud.UploadFile("../x", new byte[] { 1 }, EFileScope.EFS_Cache));
