@@ -34,6 +34,11 @@ namespace CYTELOR.Tests
                 positions[device.JointList["ShoulderLeft"]] = new BodyJointPosition { X = -0.2f, Y = 0.4f, Z = 2f };
                 positions[device.JointList["ElbowLeft"]] = new BodyJointPosition { X = -0.2f, Y = 0.1f, Z = 2f };
                 positions[device.JointList["WristLeft"]] = new BodyJointPosition { X = 0.1f, Y = 0.1f, Z = 2f };
+                if (i == 0)
+                {
+                    // the right knee is not tracked in the first frame
+                    positions[device.JointList["KneeRight"]] = null;
+                }
                 var time = Start.AddMilliseconds(33 * i);
                 frames.Add(time, new BodyFrameDescription { FrameDateTime = time, BodyJointPostionsList = new Dictionary<string, BodyJointPositions> { { "body-1", positions } } });
             }
@@ -113,6 +118,9 @@ namespace CYTELOR.Tests
                 Assert.Equal(3, Numbers(entries["position-A01.csv"], "ElbowLeft_X").Length);
                 Assert.Equal("-0.2000", Column(entries["position-A01-summay.csv"], "X-Avg")[4]);
                 Assert.Equal(new[] { "A01", "A01", "A01" }, Column(entries["skeleton.csv"], "Acode"));
+                var skeleton = entries["skeleton.csv"].Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                var kneeRight = Array.IndexOf(skeleton[0].Split(','), "KneeRight");
+                Assert.Equal(new[] { "", "", "" }, skeleton[1].Split(',').Skip(kneeRight + 1).Take(3));
             }
         }
 

@@ -604,6 +604,7 @@ namespace CYTELOR.Packagers
                             var rowValues = frame.BodyJointPostionsList[firstRow];
                             foreach (var item1 in rowValues.Keys)
                             {
+                                if (rowValues[item1] is null) { continue; }
                                 var randomX = random.Next(1, 100000) / 100000000f;
                                 var randomY = random.Next(1, 100000) / 100000000f;
                                 var randomZ = random.Next(1, 100000) / 100000000f;
@@ -814,7 +815,7 @@ namespace CYTELOR.Packagers
                         }
                     }
                     datatableCalculateItemValue.Add(frameAngleDataRow.Key.Ticks / 10000);
-                    datatableCalculateItemValue.Add(frameAngleDataRow.Key.ToString("yyyy-MM-dd hh:mm:sss"));
+                    datatableCalculateItemValue.Add(frameAngleDataRow.Key.ToString("yyyy-MM-dd HH:mm:sss"));
                     datatableCalculateItemValue.Add(detectionAction.ActionInfo.Code);
                     actionAngleTable.LoadDataRow(datatableCalculateItemValue.ToArray(), false);
                 }
@@ -1067,6 +1068,11 @@ namespace CYTELOR.Packagers
                                         string.Format(@"{0}:{1}", resultFrontX.ToString("F3"), resultFrontY.ToString("F3")),
                                         string.Format(@"{0}:{1}", resultLeftX.ToString("F3"), resultLeftY.ToString("F3")) });
                                     colorPointResultList.Add(colorPointResultItemEx);
+                                }
+                                else
+                                {
+                                    // 未跟踪到的关节留空，保持每个关节四列
+                                    colorPointResultList.Add(new KeyValuePair<string, string[]>(jointItem.Name, new string[] { string.Empty, string.Empty, string.Empty }));
                                 }
                             }
 
