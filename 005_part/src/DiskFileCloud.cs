@@ -52,7 +52,7 @@ namespace CYTELOR.DiskCloud
 
         private string BuildSaveFileName(string key)
         {
-            string fileName = string.IsNullOrEmpty(_folderPath) ? key : Path.Combine(_folderPath, key);
+            string fileName = Path.Combine(_folderPath ?? string.Empty, key);
             if (string.IsNullOrEmpty(_folderPath))
             {
                 return fileName;
