@@ -28,16 +28,16 @@ namespace CYTELOR.Packagers
         {
             if (!string.IsNullOrEmpty(folderPath) && detectionInfo is not null && packagerHolder is not null)
             {
-                var directionInfo = Directory.CreateDirectory(Path.Combine(folderPath, detectionInfo.ID));
+                var directoryInfo = Directory.CreateDirectory(Path.Combine(folderPath, detectionInfo.ID));
 
-                var zipFilePath = Path.Combine(folderPath, string.Format($"{detectionInfo.ID}.zip"));
+                var zipFilePath = Path.Combine(folderPath, $"{detectionInfo.ID}.zip");
                 try
                 {
                     SaveZipFile(zipFilePath, detectionInfo, packagerHolder, encryptionFilePassword);
                 }
                 finally
                 {
-                    Directory.Delete(directionInfo.FullName, true);
+                    Directory.Delete(directoryInfo.FullName, true);
                 }
                 return new List<string>() { zipFilePath }; 
             }
@@ -70,10 +70,10 @@ namespace CYTELOR.Packagers
                     for (int jointsIndex = 0; jointsIndex < joints.Count; jointsIndex++)
                     {
                         var jointName = joints[jointsIndex].Name;
-                        var datatableMemberColumnName = string.Format($"{jointName}");
-                        var datatableXColumnName = string.Format($"{jointName}_X");
-                        var datatableYColumnName = string.Format($"{jointName}_Y");
-                        var datatableZColumnName = string.Format($"{jointName}_Z");
+                        var datatableMemberColumnName = jointName;
+                        var datatableXColumnName = $"{jointName}_X";
+                        var datatableYColumnName = $"{jointName}_Y";
+                        var datatableZColumnName = $"{jointName}_Z";
                         datatable.Columns.Add(datatableMemberColumnName, typeof(string));
                         datatable.Columns.Add(datatableXColumnName, typeof(float));
                         datatable.Columns.Add(datatableYColumnName, typeof(float));
@@ -89,7 +89,7 @@ namespace CYTELOR.Packagers
                             {
                                 var dataRow = datatable.NewRow();
                                 datatable.Rows.Add(dataRow);
-                                var datatableTm = (long)(jointRecordItemValueItem.FrameDateTime.Ticks / 10000);
+                                var datatableTm = jointRecordItemValueItem.FrameDateTime.Ticks / TimeSpan.TicksPerMillisecond;
                                 dataRow[datatableTmColumnName] = datatableTm;
                                 var rowValues = jointRecordItemValueItem.BodyJointPostionsList[firstRow];
                                 if (rowValues is not null)
@@ -98,10 +98,10 @@ namespace CYTELOR.Packagers
                                     {
                                         var joint = joints[jointsIndex];
                                         var jointName = joints[jointsIndex].Name;
-                                        var datatableMemberColumnName = string.Format($"{jointName}");
-                                        var datatableXColumnName = string.Format($"{jointName}_X");
-                                        var datatableYColumnName = string.Format($"{jointName}_Y");
-                                        var datatableZColumnName = string.Format($"{jointName}_Z");
+                                        var datatableMemberColumnName = jointName;
+                                        var datatableXColumnName = $"{jointName}_X";
+                                        var datatableYColumnName = $"{jointName}_Y";
+                                        var datatableZColumnName = $"{jointName}_Z";
                                         if (rowValues.ContainsKey(joint))
                                         {
                                             var position = rowValues[joint];
@@ -280,15 +280,15 @@ namespace CYTELOR.Packagers
                                 }
                             }
                         }
-                        var memberValueMaxXStringValue = !memberValueMaxX.HasValue ? (string)null : memberValueMaxX.Value.ToString("F4");
-                        var memberValueMaxYStringValue = !memberValueMaxY.HasValue ? (string)null : memberValueMaxY.Value.ToString("F4");
-                        var memberValueMaxZStringValue = !memberValueMaxZ.HasValue ? (string)null : memberValueMaxZ.Value.ToString("F4");
-                        var memberValueMinXStringValue = !memberValueMinX.HasValue ? (string)null : memberValueMinX.Value.ToString("F4");
-                        var memberValueMinYStringValue = !memberValueMinY.HasValue ? (string)null : memberValueMinY.Value.ToString("F4");
-                        var memberValueMinZStringValue = !memberValueMinZ.HasValue ? (string)null : memberValueMinZ.Value.ToString("F4");
-                        var memberAvgX = memberCountX == 0 ? (string) null : (memberValueSumX / memberCountX).ToString("F4");
-                        var memberAvgY = memberCountY == 0 ? (string)null : (memberValueSumY / memberCountY).ToString("F4");
-                        var memberAvgZ = memberCountZ == 0 ? (string)null : (memberValueSumZ / memberCountZ).ToString("F4");
+                        var memberValueMaxXStringValue = !memberValueMaxX.HasValue ? null : memberValueMaxX.Value.ToString("F4");
+                        var memberValueMaxYStringValue = !memberValueMaxY.HasValue ? null : memberValueMaxY.Value.ToString("F4");
+                        var memberValueMaxZStringValue = !memberValueMaxZ.HasValue ? null : memberValueMaxZ.Value.ToString("F4");
+                        var memberValueMinXStringValue = !memberValueMinX.HasValue ? null : memberValueMinX.Value.ToString("F4");
+                        var memberValueMinYStringValue = !memberValueMinY.HasValue ? null : memberValueMinY.Value.ToString("F4");
+                        var memberValueMinZStringValue = !memberValueMinZ.HasValue ? null : memberValueMinZ.Value.ToString("F4");
+                        var memberAvgX = memberCountX == 0 ? null : (memberValueSumX / memberCountX).ToString("F4");
+                        var memberAvgY = memberCountY == 0 ? null : (memberValueSumY / memberCountY).ToString("F4");
+                        var memberAvgZ = memberCountZ == 0 ? null : (memberValueSumZ / memberCountZ).ToString("F4");
                         datatable.Rows.Add(
                                 value,
                                 member,
@@ -334,7 +334,7 @@ namespace CYTELOR.Packagers
                 NTAppConfig.GetDeviceID(out var deviceID);
 
                 //package version
-                var packageVersion = this.Version;;
+                var packageVersion = this.Version;
 
                 //detection id
                 var detectionID = detectionInfo.ID;
@@ -400,24 +400,24 @@ namespace CYTELOR.Packagers
                 foreach (var angle in angleDefination.AngleList)
                 {
                     var jointName = angle.Name;
-                    var varAngleCode = string.Format($"{jointName}");
-                    var varAngleCodeAngularSpeed = string.Format($"{varAngleCode}_S");
-                    var varAngleCodeAngularAcceleratedSpeed = string.Format($"{varAngleCode}_SP");
+                    var varAngleCode = jointName;
+                    var varAngleCodeAngularSpeed = $"{varAngleCode}_S";
+                    var varAngleCodeAngularAcceleratedSpeed = $"{varAngleCode}_SP";
                     datatable.Columns.AddRange((new string[] { varAngleCode, varAngleCodeAngularSpeed, varAngleCodeAngularAcceleratedSpeed }).Select(x => new DataColumn(x, typeof(double))).ToArray());
 
-                    var varAngleCodeAxisX = string.Format($"{jointName}_X");
-                    var varAngleCodeAxisXAngularSpeed = string.Format($"{varAngleCodeAxisX}_S");
-                    var varAngleCodeAxisXAngularAcceleratedSpeed = string.Format($"{varAngleCodeAxisX}_SP");
+                    var varAngleCodeAxisX = $"{jointName}_X";
+                    var varAngleCodeAxisXAngularSpeed = $"{varAngleCodeAxisX}_S";
+                    var varAngleCodeAxisXAngularAcceleratedSpeed = $"{varAngleCodeAxisX}_SP";
                     datatable.Columns.AddRange((new string[] { varAngleCodeAxisX, varAngleCodeAxisXAngularSpeed, varAngleCodeAxisXAngularAcceleratedSpeed }).Select(x => new DataColumn(x, typeof(double))).ToArray());
 
-                    var varAngleCodeAxisY = string.Format($"{jointName}_Y");
-                    var varAngleCodeAxisYAngularSpeed = string.Format($"{varAngleCodeAxisY}_S");
-                    var varAngleCodeAxisYAngularAcceleratedSpeed = string.Format($"{varAngleCodeAxisY}_SP");
+                    var varAngleCodeAxisY = $"{jointName}_Y";
+                    var varAngleCodeAxisYAngularSpeed = $"{varAngleCodeAxisY}_S";
+                    var varAngleCodeAxisYAngularAcceleratedSpeed = $"{varAngleCodeAxisY}_SP";
                     datatable.Columns.AddRange((new string[] { varAngleCodeAxisY, varAngleCodeAxisYAngularSpeed, varAngleCodeAxisYAngularAcceleratedSpeed }).Select(x => new DataColumn(x, typeof(double))).ToArray());
 
-                    var varAngleCodeAxisZ = string.Format($"{jointName}_Z");
-                    var varAngleCodeAxisZAngularSpeed = string.Format($"{varAngleCodeAxisZ}_S");
-                    var varAngleCodeAxisZAngularAcceleratedSpeed = string.Format($"{varAngleCodeAxisZ}_SP");
+                    var varAngleCodeAxisZ = $"{jointName}_Z";
+                    var varAngleCodeAxisZAngularSpeed = $"{varAngleCodeAxisZ}_S";
+                    var varAngleCodeAxisZAngularAcceleratedSpeed = $"{varAngleCodeAxisZ}_SP";
                     datatable.Columns.AddRange((new string[] { varAngleCodeAxisZ, varAngleCodeAxisZAngularSpeed, varAngleCodeAxisZAngularAcceleratedSpeed }).Select(x => new DataColumn(x, typeof(double))).ToArray());
                 }
 
@@ -602,15 +602,15 @@ namespace CYTELOR.Packagers
                         if (!string.IsNullOrEmpty(firstRow))
                         {
                             var rowValues = frame.BodyJointPostionsList[firstRow];
-                            foreach (var item1 in rowValues.Keys)
+                            foreach (var joint in rowValues.Keys)
                             {
-                                if (rowValues[item1] is null) { continue; }
+                                if (rowValues[joint] is null) { continue; }
                                 var randomX = random.Next(1, 100000) / 100000000f;
                                 var randomY = random.Next(1, 100000) / 100000000f;
                                 var randomZ = random.Next(1, 100000) / 100000000f;
-                                rowValues[item1].X = rowValues[item1].X + randomX;
-                                rowValues[item1].Y = rowValues[item1].Y + randomY;
-                                rowValues[item1].Z = rowValues[item1].Z + randomZ;
+                                rowValues[joint].X = rowValues[joint].X + randomX;
+                                rowValues[joint].Y = rowValues[joint].Y + randomY;
+                                rowValues[joint].Z = rowValues[joint].Z + randomZ;
                             }
                         }
                     }
@@ -814,7 +814,7 @@ namespace CYTELOR.Packagers
                             datatableCalculateItemValue.Add(angleItemRow);
                         }
                     }
-                    datatableCalculateItemValue.Add(frameAngleDataRow.Key.Ticks / 10000);
+                    datatableCalculateItemValue.Add(frameAngleDataRow.Key.Ticks / TimeSpan.TicksPerMillisecond);
                     datatableCalculateItemValue.Add(frameAngleDataRow.Key.ToString("yyyy-MM-dd HH:mm:sss"));
                     datatableCalculateItemValue.Add(detectionAction.ActionInfo.Code);
                     actionAngleTable.LoadDataRow(datatableCalculateItemValue.ToArray(), false);
@@ -836,8 +836,8 @@ namespace CYTELOR.Packagers
                     {
                         var newFileNameWithoutExtension = filePathFileNameWithoutExtension;
                         var newActionFileNamePart = detectionActionItem.ActionInfo.Code;
-                        var newFileName = string.Format($"{newFileNameWithoutExtension}-{newActionFileNamePart}{filePathExtensionName}");
-                        var newFileNameSummary = string.Format($"{newFileNameWithoutExtension}-{newActionFileNamePart}-summay{filePathExtensionName}");
+                        var newFileName = $"{newFileNameWithoutExtension}-{newActionFileNamePart}{filePathExtensionName}";
+                        var newFileNameSummary = $"{newFileNameWithoutExtension}-{newActionFileNamePart}-summay{filePathExtensionName}";
                         var actionFilePath = Path.Combine(filePathDirectoryName, newFileName);
                         SaveBodyFrameFile(actionFilePath, detectionInfo.BodyDevice, angleDefination, detectionActionItem.SkeletonTable);
                         var actionFilePathSummary = Path.Combine(filePathDirectoryName, newFileNameSummary);
@@ -960,7 +960,6 @@ namespace CYTELOR.Packagers
                         var firstRow = jointRecordItemValueItem.BodyJointPostionsList.Keys.FirstOrDefault();
                         if (!string.IsNullOrEmpty(firstRow))
                         {
-                            var colorPointResultListValue = new List<KeyValuePair<string, string[]>>();
                             var rowValues = jointRecordItemValueItem.BodyJointPostionsList[firstRow];
                             foreach (var jointItem in angleDefination.JointList)
                             {
