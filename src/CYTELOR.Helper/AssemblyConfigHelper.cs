@@ -49,8 +49,8 @@ namespace CYTELOR.Helper
             if (configValueParser == null) { throw new ArgumentNullException("configValueParser"); }
 
             //打开程序集配置文件遍历对比
-            var assembleName = Assembly.GetCallingAssembly().Location.ToString();
-            var configSection = ConfigurationManager.OpenExeConfiguration(assembleName);
+            var assemblyLocation = Assembly.GetCallingAssembly().Location;
+            var configSection = ConfigurationManager.OpenExeConfiguration(assemblyLocation);
             if (configSection != null)
             {
                 var configSetting = configSection.AppSettings.Settings[configKeyName];

@@ -584,26 +584,20 @@ namespace CYTELOR.Helper
         /// <returns></returns>
         public byte[] ExecuteGet(string url, HttpHeaders httpHeaders, IEnumerable<KeyValuePair<string, string>> nameValueCollection)
         {
-            var _url = url;
-            var paramMark = _paramMark;
-            var paramJoin = _paramJoin;
-            var paramAssignment = _paramAssignment;
             List<string> kvStringCollection = null;
             if (nameValueCollection != null && nameValueCollection.Count() > 0)
             {
                 kvStringCollection = new List<string>();
                 foreach (var kv in nameValueCollection)
                 {
-                    var paramKey = kv.Key;
-                    var paramValue = kv.Value;
-                    kvStringCollection.Add(string.Format("{0}{1}{2}", Uri.EscapeDataString(paramKey), paramAssignment, Uri.EscapeDataString(paramValue ?? string.Empty)));
+                    kvStringCollection.Add(string.Format("{0}{1}{2}", Uri.EscapeDataString(kv.Key), _paramAssignment, Uri.EscapeDataString(kv.Value ?? string.Empty)));
                 }
             }
             if (kvStringCollection != null && kvStringCollection.Count > 0)
             {
-                _url += (paramMark + string.Join(paramJoin, kvStringCollection));
+                url += (_paramMark + string.Join(_paramJoin, kvStringCollection));
             }
-            return ExecuteRead(_url, HttpMethod.Get, httpHeaders, null).Result;
+            return ExecuteRead(url, HttpMethod.Get, httpHeaders, null).Result;
         }
 
         /// <summary>
@@ -626,8 +620,7 @@ namespace CYTELOR.Helper
         /// <returns></returns>
         public byte[] ExecutePostStreamContent(string url, HttpHeaders httpHeaders, Stream content)
         {
-            var defaultBufferSize = _defaultBufferSize;
-            return ExecutePostStreamContent(url, httpHeaders, content, defaultBufferSize);
+            return ExecutePostStreamContent(url, httpHeaders, content, _defaultBufferSize);
         }
 
         /// <summary>
@@ -653,8 +646,7 @@ namespace CYTELOR.Helper
         /// <returns></returns>
         public byte[] ExecutePostStringContent(string url, HttpHeaders httpHeaders, string content)
         {
-            var encoding = _defaultEncoding;
-            return this.ExecutePostStringContent(url, httpHeaders, content, encoding);
+            return this.ExecutePostStringContent(url, httpHeaders, content, _defaultEncoding);
         }
 
         /// <summary>

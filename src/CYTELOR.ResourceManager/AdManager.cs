@@ -371,7 +371,7 @@ namespace CYTELOR.ResourceManager
 
                         File.WriteAllBytes(loadedFilePath, sceneAdData);
 
-                        return true; ;
+                        return true;
                     } 
                 }
             }
@@ -412,7 +412,7 @@ namespace CYTELOR.ResourceManager
 
                         File.WriteAllBytes(loadedFilePath, regcodeAdData);
 
-                        return true; ;
+                        return true;
                     }
                 }
             }

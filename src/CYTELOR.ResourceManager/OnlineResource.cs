@@ -463,7 +463,7 @@ namespace CYTELOR.ResourceManager
 
                             string resourceID = fileResourceItem.ResourceID;
 
-                            bool isResourceNotExist = false;
+                            bool isResourceUpToDate = false;
 
                             // 如果目前的语言资源中文件的哈希码与描述文件的哈希码一致，则说明文件不需要下载
                             IResource resource = cultureResource[resourceID];
@@ -477,12 +477,12 @@ namespace CYTELOR.ResourceManager
 
                                 if ( string.Compare(culturalFileHashCode, fileHashCode, false) == 0)
                                 {
-                                    isResourceNotExist = true;
+                                    isResourceUpToDate = true;
                                 }
 
                             }
 
-                            if (!isResourceNotExist)
+                            if (!isResourceUpToDate)
                             {
                                 // 判断本地缓存文件资源
                                 ResourceItem localResourceItem = null;

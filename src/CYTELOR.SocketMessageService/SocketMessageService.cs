@@ -199,7 +199,7 @@ namespace CYTELOR.SocketMessageService
                 {
                     if (_logger != null)
                     {
-                        _logger.WriteInformation(string.Format("SocketMessageService: Connected!"));
+                        _logger.WriteInformation("SocketMessageService: Connected!");
                     }
 
                     if (OnChanelConnected != null)

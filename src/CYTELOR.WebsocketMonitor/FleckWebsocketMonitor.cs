@@ -43,7 +43,7 @@ namespace CYTELOR.WebsocketMonitor
                 {
                     if (_logger != null)
                     {
-                        _logger.WriteInformation($"Websocket service close");
+                        _logger.WriteInformation("Websocket service close");
                     }
                 };
                 socket.OnMessage = message =>
